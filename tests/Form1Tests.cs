@@ -115,32 +115,28 @@ public class Form1Tests : IDisposable
 		Click("btGo", true);
 
 		// Degrees 1 and up as worked out by hand: (cents - degree * 100) * 10 + 12000, rounded.
-		Dictionary<string, int[]> degrees = new Dictionary<string, int[]>
+		Dictionary<string, (string comment, int[] degrees)> presets = new Dictionary<string, (string, int[])>
 		{
-			{ "cents", new[] { 12000, 12039, 12156 } },
-			{ "ratio", new[] { 13039, 13863 } },
-			{ "long", new[] { 18020 } },
-		};
-		Dictionary<string, string> comments = new Dictionary<string, string>
-		{
-			{ "cents", "Cents scale" }, { "ratio", "Ratio scale" }, { "long", "Long numerator" },
+			{ "cents", ("Cents scale", new[] { 12000, 12039, 12156 }) },
+			{ "ratio", ("Ratio scale", new[] { 13039, 13863 }) },
+			{ "long", ("Long numerator", new[] { 18020 }) },
 		};
 		MemoryStream expected = new MemoryStream();
 		BinaryWriter w = new BinaryWriter(expected);
 		w.Write(1);
 		WriteString(w, "telrinor PeerTune");
 		w.Write(3);
-		foreach (string name in Directory.GetFiles(dir, "*.scl").Select(Path.GetFileNameWithoutExtension).Where(degrees.ContainsKey))
+		foreach (string name in Directory.GetFiles(dir, "*.scl").Select(Path.GetFileNameWithoutExtension).Where(presets.ContainsKey))
 		{
 			WriteString(w, name);
 			w.Write(0);
 			w.Write(14);
 			w.Write(0);
 			w.Write(12000);
-			foreach (int v in degrees[name]) w.Write(v);
-			for (int i = degrees[name].Length; i < 11; i++) w.Write(12000);
+			foreach (int v in presets[name].degrees) w.Write(v);
+			for (int i = presets[name].degrees.Length; i < 11; i++) w.Write(12000);
 			w.Write(1000);
-			WriteString(w, comments[name]);
+			WriteString(w, presets[name].comment);
 		}
 		Assert.Equal(expected.ToArray(), File.ReadAllBytes(output));
 
@@ -206,6 +202,7 @@ public class Form1Tests : IDisposable
 
 		MemoryStream expected = new MemoryStream();
 		BinaryWriter w = new BinaryWriter(expected);
+		// magic, empty machine name, one preset; its empty name, 0, no values, empty comment
 		foreach (int v in new[] { 1, 0, 1, 0, 0, 0, 0 }) w.Write(v);
 		Assert.Equal(expected.ToArray(), File.ReadAllBytes(path));
 	}
