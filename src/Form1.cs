@@ -299,131 +299,153 @@ namespace ScalaToPreset
 			PresetFile pf = PresetFile.Create(saveFileDialog1.FileName, "telrinor PeerTune");
 
 
-			// ok there...look through the directory for .scl's
-			string[] sclfiles = Directory.GetFiles(inputPath, "*.scl");
-			progressBar.Minimum = 0;
-			progressBar.Maximum = sclfiles.Length;
-			progressBar.Value = 0;
-			txtConsole.AppendText("Found " + sclfiles.Length + " scales" + Environment.NewLine);
-
-			foreach (string fpath in sclfiles)
+			try
 			{
-				// open a stream for later parsing
-				StreamReader sr = File.OpenText(fpath);
+				// ok there...look through the directory for .scl's
+				string[] sclfiles = Directory.GetFiles(inputPath, "*.scl");
+				progressBar.Minimum = 0;
+				progressBar.Maximum = sclfiles.Length;
+				progressBar.Value = 0;
+				txtConsole.AppendText("Found " + sclfiles.Length + " scales" + Environment.NewLine);
 
-				// update the progress bar
-				progressBar.Value = progressBar.Value + 1;
+				foreach (string fpath in sclfiles)
+				{
+					// open a stream for later parsing; using closes it even if parsing throws
+					using (StreamReader sr = File.OpenText(fpath))
+					{
 
-				// create a Preset object with defaults
-				Preset newP = new Preset();
+						// update the progress bar
+						progressBar.Value = progressBar.Value + 1;
+
+						// create a Preset object with defaults
+						Preset newP = new Preset();
 				
-				// set the preset name
-				newP.name = Path.GetFileNameWithoutExtension(fpath);
+						// set the preset name
+						newP.name = Path.GetFileNameWithoutExtension(fpath);
 
-				// get the description
-				string desc = ReadSkipComments(sr);
-				if (desc == null)
-				{
-					// ignore if no description
-					txtConsole.AppendText("No preset name in: " + fpath + Environment.NewLine);
-					sr.Close();
-					continue;
-				}
-				newP.comment = desc;
+						// get the description; it may be an empty line, so only comments are skipped
+						string desc = sr.ReadLine();
+						while ((desc != null) && desc.Trim().StartsWith("!"))
+						{
+							desc = sr.ReadLine();
+						}
+						if (desc == null)
+						{
+							// ignore if no description
+							txtConsole.AppendText("No preset name in: " + fpath + Environment.NewLine);
+							sr.Close();
+							continue;
+						}
+						newP.comment = desc.Trim();
 
-				// get the number of degrees
-				string s_count = ReadSkipComments(sr);
+						// get the number of degrees
+						string s_count = ReadSkipComments(sr);
 
-                                if (s_count == null) 
-				{
-					txtConsole.AppendText("No count string in: " + fpath + Environment.NewLine);
-					sr.Close();
-					continue;
-				}
+		                                if (s_count == null) 
+						{
+							txtConsole.AppendText("No count string in: " + fpath + Environment.NewLine);
+							sr.Close();
+							continue;
+						}
 
-				int count;
-				try 
-				{
-					// The whole trimmed line must be an integer. On failure the error is shown and
-					// the file is skipped.
-					count = Int32.Parse(s_count);
-				}
-				catch (Exception ex) 
-				{
-					txtConsole.AppendText("Invalid count string in: " + fpath + Environment.NewLine);
-					MessageBox.Show(ex.Message);
-					sr.Close();
-					continue;
-				}
+						int count;
+						try 
+						{
+							// The whole trimmed line must be an integer. On failure the error is shown and
+							// the file is skipped.
+							count = Int32.Parse(s_count);
+						}
+						catch (Exception ex) 
+						{
+							txtConsole.AppendText("Invalid count string in: " + fpath + Environment.NewLine);
+							MessageBox.Show(ex.Message);
+							sr.Close();
+							continue;
+						}
 
-				// check for limits, and skip this piece if needed
-				if (count > 12) 
-				{
-					// we don't handle more than 12 columns, so
-					// skip this one
-					sr.Close();
-					continue;
-				} 
-				if (count < 2) 
-				{
-					// skip...what was the point
-					sr.Close();
-					continue;
-				}
+						// check for limits, and skip this piece if needed
+						if (count > 12) 
+						{
+							// we don't handle more than 12 columns, so
+							// skip this one
+							sr.Close();
+							continue;
+						} 
+						if (count < 2) 
+						{
+							// skip...what was the point
+							sr.Close();
+							continue;
+						}
 
 
-				// ok, set up the first two points, because 0 and 12000 
-				// cents are required
-				newP.AddParamVal(0);
-				newP.AddParamVal(12000);
+						// ok, set up the first two points, because 0 and 12000 
+						// cents are required
+						newP.AddParamVal(0);
+						newP.AddParamVal(12000);
 
-				// ok, start reading in the other values...start where 
-				// we left off
-				int i = 1;
-				// Reads count - 1 pitch lines, one for each degree from 1 upward. The count-th
-				// listed pitch is never read.
-				for (; i < count; i++)
-				{
-					string scalaStr = ReadSkipComments(sr);
+						// ok, start reading in the other values...start where 
+						// we left off
+						int i = 1;
+						// Reads count - 1 pitch lines, one for each degree from 1 upward. The count-th
+						// listed pitch is never read.
+						for (; i < count; i++)
+						{
+							string scalaStr = ReadSkipComments(sr);
+							if (scalaStr == null)
+							{
+								// the file ends before its count of pitches
+								break;
+							}
 
-					// parse scl into a float
-					float sclF = scalaToCents(scalaStr);
+							// parse scl into a float
+							float sclF = scalaToCents(scalaStr);
 
-					// Stored as the deviation from i * 100 cents, in tenths of a cent, offset by
-					// 12000. Example: 111.73 cents at i = 1 gives (111.73 - 100) * 10 + 12000,
-					// about 12117.
-					sclF -= (i * 100);
-					sclF *= 10;
-					sclF += 12000;
+							// Stored as the deviation from i * 100 cents, in tenths of a cent, offset by
+							// 12000. Example: 111.73 cents at i = 1 gives (111.73 - 100) * 10 + 12000,
+							// about 12117.
+							sclF -= (i * 100);
+							sclF *= 10;
+							sclF += 12000;
 					
-					int irangeval = Convert.ToInt32(sclF);
+							int irangeval = Convert.ToInt32(sclF);
 
-					// and now here's our param value
-					newP.AddParamVal(irangeval);
-				}
+							// and now here's our param value
+							newP.AddParamVal(irangeval);
+						}
 
-				// fill the rest of the line
-				for (; i < 12; i++)
-				{
-					// Unused degrees get 12000, meaning no deviation. With the two leading values
-					// this gives 13 values for any count from 2 to 12.
-					newP.AddParamVal(12000);
-				}
+						if (i < count)
+						{
+							txtConsole.AppendText("Too few pitch strings in: " + fpath + Environment.NewLine);
+							sr.Close();
+							continue;
+						}
 
-				// This is always the 14th value of every preset.
-				newP.AddParamVal(1000); // add the @ param
+						// fill the rest of the line
+						for (; i < 12; i++)
+						{
+							// Unused degrees get 12000, meaning no deviation. With the two leading values
+							// this gives 13 values for any count from 2 to 12.
+							newP.AddParamVal(12000);
+						}
+
+						// This is always the 14th value of every preset.
+						newP.AddParamVal(1000); // add the @ param
 				
 				
-				// we finished...write the preset
-				pf.WritePreset(newP);
+						// we finished...write the preset
+						pf.WritePreset(newP);
 
-				// close this input file
-				sr.Close();
+						// close this input file
+						sr.Close();
+					}
+				}
 			}
-
-
-			// close the output file
-			pf.Close();
+			finally
+			{
+				// close the output file
+				pf.Close();
+			}
 
 			// fill the progress bar
 			progressBar.Value = progressBar.Maximum;

@@ -107,6 +107,7 @@ public class Form1Tests : IDisposable
 		File.WriteAllText(Path.Combine(dir, "badcount.scl"), "Bad count\nseven\n100.0\n");
 		File.WriteAllText(Path.Combine(dir, "over12.scl"), "Too many\n13\n100.0\n");
 		File.WriteAllText(Path.Combine(dir, "under2.scl"), "Too few\n1\n2/1\n");
+		File.WriteAllText(Path.Combine(dir, "short.scl"), "Short\n4\n100.0\n200.0\n");
 		File.WriteAllText(Path.Combine(dir, "notes.txt"), "Not a scale\n2\n3/2\n");
 		string output = Path.Combine(dir, "out.prs");
 		Field<TextBox>(form, "txtInputFolder").Text = dir;
@@ -143,14 +144,15 @@ public class Form1Tests : IDisposable
 		string[] lines = Field<TextBox>(form, "txtConsole").Text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 		Assert.Equal(new[]
 		{
-			"Found 8 scales",
+			"Found 9 scales",
 			"Invalid count string in: " + Path.Combine(dir, "badcount.scl"),
 			"No count string in: " + Path.Combine(dir, "nocount.scl"),
 			"No preset name in: " + Path.Combine(dir, "noname.scl"),
+			"Too few pitch strings in: " + Path.Combine(dir, "short.scl"),
 		}, lines.OrderBy(l => l, StringComparer.Ordinal));
 		ProgressBar bar = Field<ProgressBar>(form, "progressBar");
-		Assert.Equal(8, bar.Maximum);
-		Assert.Equal(8, bar.Value);
+		Assert.Equal(9, bar.Maximum);
+		Assert.Equal(9, bar.Value);
 	}
 
 	[Fact]
