@@ -417,7 +417,6 @@ namespace ScalaToPreset
 						if (i < count)
 						{
 							txtConsole.AppendText("Too few pitch strings in: " + fpath + Environment.NewLine);
-							sr.Close();
 							continue;
 						}
 
