@@ -285,8 +285,8 @@ namespace ScalaToPreset
 				MessageBox.Show(this, "Select an input folder first");
 				return;
 			}
-			DialogResult res2 = saveFileDialog1.ShowDialog();
-			if (res2 != DialogResult.OK) 
+			DialogResult result = saveFileDialog1.ShowDialog();
+			if (result != DialogResult.OK) 
 			{
 				return;
 			}
