@@ -264,7 +264,7 @@ namespace ScalaToPreset
 					}
 
 					// calculate the ratio as double
-					double dfreq = (double)ftop / (double)fbottom;
+					double dfreq = (double)ftop / fbottom;
 
 					// convert to cents
 					double cents = 1200*(Math.Log(dfreq) / Math.Log(2.0));
