@@ -333,7 +333,6 @@ namespace ScalaToPreset
 						{
 							// ignore if no description
 							txtConsole.AppendText("No preset name in: " + fpath + Environment.NewLine);
-							sr.Close();
 							continue;
 						}
 						newP.comment = desc.Trim();
@@ -344,7 +343,6 @@ namespace ScalaToPreset
 		                                if (s_count == null) 
 						{
 							txtConsole.AppendText("No count string in: " + fpath + Environment.NewLine);
-							sr.Close();
 							continue;
 						}
 
@@ -359,7 +357,6 @@ namespace ScalaToPreset
 						{
 							txtConsole.AppendText("Invalid count string in: " + fpath + Environment.NewLine);
 							MessageBox.Show(ex.Message);
-							sr.Close();
 							continue;
 						}
 
@@ -368,13 +365,11 @@ namespace ScalaToPreset
 						{
 							// we don't handle more than 12 columns, so
 							// skip this one
-							sr.Close();
 							continue;
 						} 
 						if (count < 2) 
 						{
 							// skip...what was the point
-							sr.Close();
 							continue;
 						}
 
@@ -434,9 +429,6 @@ namespace ScalaToPreset
 				
 						// we finished...write the preset
 						pf.WritePreset(newP);
-
-						// close this input file
-						sr.Close();
 					}
 				}
 			}
