@@ -340,7 +340,7 @@ namespace ScalaToPreset
 						// get the number of degrees
 						string s_count = ReadSkipComments(sr);
 
-		                                if (s_count == null) 
+						if (s_count == null) 
 						{
 							txtConsole.AppendText("No count string in: " + fpath + Environment.NewLine);
 							continue;
